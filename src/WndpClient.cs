@@ -75,8 +75,8 @@ namespace NewsEdge.WNDP
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] fields = line.Split('\t');
-                    NewsItem item = new NewsItem { MainFileName = fields[0], AssociatedFileName = fields[1] };
-                    item.StoryText = Encoding.UTF8.GetString(Convert.FromBase64String(fields[2]));
+                    NewsItem item = new NewsItem { MainFileName = fields[0], AssociatedFileName = fields[1],
+                        StoryText = Encoding.UTF8.GetString(Convert.FromBase64String(fields[2])) };
                     NewsArrived?.Invoke(this, new NewsArrivedEventArgs { Item = item });
                 }
             }
